@@ -59,7 +59,7 @@ namespace Project_Carma
         private int points = 0;
         /// <summary>
         /// Created on each login tap, then stopped and closed by NavigateToBot or
-        /// SendCodeButton_Click.
+        /// SendCodeButton_Click; the next login tap closes the one before it.
         /// </summary>
         private Timer timer;
         /// <summary>
@@ -245,6 +245,7 @@ namespace Project_Carma
                 // last successful login.
                 loadSession();
                 points = 0;
+                timer?.Close();
                 timer = new Timer();
                 timer.Interval = 1000;
                 timer.Elapsed += pointsapsed;
@@ -281,6 +282,11 @@ namespace Project_Carma
                                 !string.IsNullOrEmpty(challenge.Value.StepData.Email))
                             {
                                 SendCodeButton_Click(sender, e);
+                            }
+                            else
+                            {
+                                HideProgress();
+                                Toast.MakeText(ApplicationContext, "No e-mail to send a verification code to", ToastLength.Long).Show();
                             }
                         }
                         else
@@ -336,10 +342,12 @@ namespace Project_Carma
         {
             try
             {
-                // Serialises the client's state into Preferences under "session", where
-                // loadSession reads it back on the next login tap; errors are swallowed.
+                // Serialises the client's state, which holds the password, into SecureStorage under
+                // "session", where loadSession reads it back on the next login tap, and drops any
+                // Preferences copy; errors are swallowed.
                 var state = api.GetStateDataAsString();
-                Preferences.Set("session", state);
+                await SecureStorage.SetAsync("session", state);
+                Preferences.Remove("session");
             }
             catch (Exception)
             {
@@ -349,7 +357,7 @@ namespace Project_Carma
         {
             try
             {
-                var state =  Preferences.Get("session", "");
+                var state = await SecureStorage.GetAsync("session") ?? Preferences.Get("session", "");
                 // An empty stored value means no saved session, so the client keeps the user it
                 // was built with.
                 if (state != "")

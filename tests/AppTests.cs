@@ -30,7 +30,8 @@ public class AppTests
     private void Accounts(string alicePassword)
     {
         File.WriteAllText(accounts, "[{\"UserName\":\"alice\",\"Password\":\"" + alicePassword + "\"},"
-            + "{\"UserName\":\"bob\",\"Password\":\"hunter2\",\"Email\":\"bob@example.com\",\"Challenge\":true}]");
+            + "{\"UserName\":\"bob\",\"Password\":\"hunter2\",\"Email\":\"bob@example.com\",\"Challenge\":true},"
+            + "{\"UserName\":\"carl\",\"Password\":\"pw\",\"Challenge\":true}]");
     }
 
     private static void LogIn(string username, string password)
@@ -73,7 +74,8 @@ public class AppTests
         Assert.IsType<BotActivity>(Device.Current);
         Assert.Equal("alice", Preferences.Get("username", ""));
         Assert.Equal("secret", await SecureStorage.GetAsync("password"));
-        Assert.NotEqual("", Preferences.Get("session", ""));
+        Assert.Equal("", Preferences.Get("session", ""));
+        Assert.Contains("secret", await SecureStorage.GetAsync("session"));
     }
 
     [Fact]
@@ -117,6 +119,8 @@ public class AppTests
     [Fact]
     public void ChallengeMailsCodeAndShowsCodeEntry()
     {
+        LogIn("carl", "pw");
+        Assert.Contains("frameLayout1 invisible", Device.Screen());
         LogIn("bob", "hunter2");
         string screen = Device.Screen();
         Assert.Single(MailedCodes());
@@ -125,7 +129,7 @@ public class AppTests
     }
 
     [Fact]
-    public void VerifyChecksCodeThenOpensBot()
+    public async Task VerifyChecksCodeThenOpensBot()
     {
         LogIn("bob", "hunter2");
         string code = MailedCodes().Single();
@@ -135,7 +139,7 @@ public class AppTests
         Assert.IsType<MainActivity>(Device.Current);
         Verify(code.Insert(3, " "));
         Assert.IsType<BotActivity>(Device.Current);
-        Assert.Contains("bob", Preferences.Get("session", ""));
+        Assert.Contains("bob", await SecureStorage.GetAsync("session"));
     }
 
     [Fact]
