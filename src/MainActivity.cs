@@ -81,8 +81,8 @@ namespace Project_Carma
             // is read asynchronously.
             password = "";
             username = Preferences.Get("username", "");
-            ((TextView)FindViewById<EditText>(Resource.Id.editText3)).Text = username;
-            ((TextView)FindViewById<EditText>(Resource.Id.editText4)).Text = password;
+            FindViewById<EditText>(Resource.Id.editText3).Text = username;
+            FindViewById<EditText>(Resource.Id.editText4).Text = password;
             // async void, so OnCreate carries on without waiting and the password appears once
             // storage answers.
             LoadPassword();
@@ -95,8 +95,8 @@ namespace Project_Carma
             FindViewById<TextView>(Resource.Id.textView21).Typeface = ttf;
             FindViewById<TextView>(Resource.Id.textView23).Typeface = ttf;
             FindViewById<TextView>(Resource.Id.textView15).Typeface = ttf;
-            ((TextView)FindViewById<EditText>(Resource.Id.editText3)).Typeface = ttf;
-            ((TextView)FindViewById<EditText>(Resource.Id.editText4)).Typeface = ttf;
+            FindViewById<EditText>(Resource.Id.editText3).Typeface = ttf;
+            FindViewById<EditText>(Resource.Id.editText4).Typeface = ttf;
             Picasso.With(this).Load("http://help-site.example/add.jpg").Into(add);
             // Both overlays start hidden: frameLayout1 is the progress overlay shown during
             // LoginAsync, and frameLayout2 is the code-entry overlay shown after a code is sent.
@@ -148,7 +148,7 @@ namespace Project_Carma
                     }
                 }
                 password = stored;
-                ((TextView)FindViewById<EditText>(Resource.Id.editText4)).Text = password;
+                FindViewById<EditText>(Resource.Id.editText4).Text = password;
             }
             catch (Exception)
             {
@@ -181,7 +181,7 @@ namespace Project_Carma
         /// dot suffix and posts it to the UI thread. With points at 0 one dot is added, at 1 two,
         /// at 2 three, and at 3 the bare text returns, so a full cycle takes four seconds.
         /// </summary>
-        private void pointsapsed(System.Object sender, EventArgs eventArgs)
+        private void pointsapsed(object sender, EventArgs eventArgs)
         {
             TextView insta = FindViewById<TextView>(Resource.Id.instagram); 
             string newText =  text;
@@ -227,8 +227,8 @@ namespace Project_Carma
                 clicked = true;
                 // Spaces are stripped from both fields and the username is lowercased, so "User
                 // Name" and "username" sign in as the same account.
-                username = ((TextView)FindViewById<EditText>(Resource.Id.editText3)).Text.Replace(" ", "").ToLower();
-                password = ((TextView)FindViewById<EditText>(Resource.Id.editText4)).Text.Replace(" ", "");
+                username = FindViewById<EditText>(Resource.Id.editText3).Text.Replace(" ", "").ToLower();
+                password = FindViewById<EditText>(Resource.Id.editText4).Text.Replace(" ", "");
                 UserSessionData user = new UserSessionData
                 {
                     UserName = username,
@@ -396,8 +396,8 @@ namespace Project_Carma
         }
         private async void VerifyButton_Click(object sender, EventArgs e)
         {
-            ((TextView)FindViewById<EditText>(Resource.Id.editText1)).Text = ((TextView)FindViewById<EditText>(Resource.Id.editText1)).Text.Trim();
-            ((TextView)FindViewById<EditText>(Resource.Id.editText1)).Text = ((TextView)FindViewById<EditText>(Resource.Id.editText1)).Text.Replace(" ", "");
+            FindViewById<EditText>(Resource.Id.editText1).Text = FindViewById<EditText>(Resource.Id.editText1).Text.Trim();
+            FindViewById<EditText>(Resource.Id.editText1).Text = FindViewById<EditText>(Resource.Id.editText1).Text.Replace(" ", "");
             // The pattern accepts optional leading hyphens followed by digits, commas or dots.
             // Together with the length check below, "123 456" (after the spaces are removed)
             // passes as "123456", while "12345" and "abc123" are rejected.
@@ -407,7 +407,7 @@ namespace Project_Carma
                 Toast.MakeText(ApplicationContext, "Verification code is numeric!!!", ToastLength.Long).Show();
                 return;
             }
-            if (((TextView)FindViewById<EditText>(Resource.Id.editText1)).Text.Length != 6)
+            if (FindViewById<EditText>(Resource.Id.editText1).Text.Length != 6)
             {
                 Toast.MakeText(ApplicationContext, "Verification code must be 6 digits!!!", ToastLength.Long).Show();
                 return;
@@ -417,7 +417,7 @@ namespace Project_Carma
                 Toast.MakeText(ApplicationContext, "Verify...", ToastLength.Long).Show();
                 // On success NavigateToBot saves the session and credentials; a wrong code leaves
                 // the overlay open for another try.
-                var davidnotherOne = await api.VerifyCodeForChallengeRequireAsync(((TextView)FindViewById<EditText>(Resource.Id.editText1)).Text);
+                var davidnotherOne = await api.VerifyCodeForChallengeRequireAsync(FindViewById<EditText>(Resource.Id.editText1).Text);
                 if (davidnotherOne.Succeeded)
                 {
                     NavigateToBot();
