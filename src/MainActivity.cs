@@ -63,7 +63,7 @@ namespace Project_Carma
         /// </summary>
         private Timer timer;
         /// <summary>
-        /// Base heading text captured at the end of OnCreate; pointsapsed always appends dots to
+        /// Base heading text captured at the end of OnCreate; Timer_Elapsed always appends dots to
         /// this copy, so dots never pile up.
         /// </summary>
         private string text = "";
@@ -181,7 +181,7 @@ namespace Project_Carma
         /// dot suffix and posts it to the UI thread. With points at 0 one dot is added, at 1 two,
         /// at 2 three, and at 3 the bare text returns, so a full cycle takes four seconds.
         /// </summary>
-        private void pointsapsed(object sender, EventArgs eventArgs)
+        private void Timer_Elapsed(object sender, EventArgs eventArgs)
         {
             TextView insta = FindViewById<TextView>(Resource.Id.instagram); 
             string newText =  text;
@@ -248,7 +248,7 @@ namespace Project_Carma
                 timer?.Close();
                 timer = new Timer();
                 timer.Interval = 1000;
-                timer.Elapsed += pointsapsed;
+                timer.Elapsed += Timer_Elapsed;
                 timer.Start();
                 // If the restored session belongs to a different username or password, the client
                 // is rebuilt, which drops that session.
@@ -417,13 +417,13 @@ namespace Project_Carma
                 Toast.MakeText(ApplicationContext, "Verify...", ToastLength.Long).Show();
                 // On success NavigateToBot saves the session and credentials; a wrong code leaves
                 // the overlay open for another try.
-                var davidnotherOne = await api.VerifyCodeForChallengeRequireAsync(FindViewById<EditText>(Resource.Id.editText1).Text);
-                if (davidnotherOne.Succeeded)
+                var verifyResult = await api.VerifyCodeForChallengeRequireAsync(FindViewById<EditText>(Resource.Id.editText1).Text);
+                if (verifyResult.Succeeded)
                 {
                     NavigateToBot();
                 }
                 else
-                    Toast.MakeText(ApplicationContext, "Wrong Code " + davidnotherOne.Info.Message, ToastLength.Long).Show();
+                    Toast.MakeText(ApplicationContext, "Wrong Code " + verifyResult.Info.Message, ToastLength.Long).Show();
             }
             catch (Exception ex)
             {
