@@ -319,16 +319,13 @@ namespace Project_Carma
         {
             try
             {
-                if (true)
+                var emailChallenge = await api.RequestVerifyCodeToEmailForChallengeRequireAsync();
+                if (emailChallenge.Succeeded)
                 {
-                    var emailChallenge = await api.RequestVerifyCodeToEmailForChallengeRequireAsync();
-                    if (emailChallenge.Succeeded)
-                    {
-                        Toast.MakeText(ApplicationContext, "We sent verify code to this email:\n" + emailChallenge.Value.StepData.ContactPoint, ToastLength.Long).Show();
-                    }
-                    else
-                       Toast.MakeText(ApplicationContext, emailChallenge.Info.Message, ToastLength.Long).Show();
+                    Toast.MakeText(ApplicationContext, "We sent verify code to this email:\n" + emailChallenge.Value.StepData.ContactPoint, ToastLength.Long).Show();
                 }
+                else
+                   Toast.MakeText(ApplicationContext, emailChallenge.Info.Message, ToastLength.Long).Show();
             }
             catch (Exception ex)
             {
@@ -374,19 +371,16 @@ namespace Project_Carma
         {
             try
             {
-                if (true)
+                // Same request as SendCodeButton_Click but passes true, and it leaves the
+                // overlays and timer untouched.
+                var emailChallenge = await api.RequestVerifyCodeToEmailForChallengeRequireAsync(true);
+                if (emailChallenge.Succeeded)
                 {
-                    // Same request as SendCodeButton_Click but passes true, and it leaves the
-                    // overlays and timer untouched.
-                    var emailChallenge = await api.RequestVerifyCodeToEmailForChallengeRequireAsync(true);
-                    if (emailChallenge.Succeeded)
-                    {
-                        Toast.MakeText(ApplicationContext, "We sent verification code one more time\r\n" +
-                            "to this email:\n" + emailChallenge.Value.StepData.ContactPoint, ToastLength.Long).Show();
-                    }
-                    else
-                        Toast.MakeText(ApplicationContext, emailChallenge.Info.Message, ToastLength.Long).Show();
+                    Toast.MakeText(ApplicationContext, "We sent verification code one more time\r\n" +
+                        "to this email:\n" + emailChallenge.Value.StepData.ContactPoint, ToastLength.Long).Show();
                 }
+                else
+                    Toast.MakeText(ApplicationContext, emailChallenge.Info.Message, ToastLength.Long).Show();
             }
             catch (Exception ex)
             {
